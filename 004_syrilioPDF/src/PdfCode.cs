@@ -241,7 +241,7 @@ namespace syrilioPDF
                 // This optional file holds one "index^width^height" line per slide, so sizes can
                 // be known without decoding the PNG. A malformed or duplicate line stops the
                 // reading, but entries added before it are kept.
-                string strSlideSizeFile = strSource + "\\SlideSizes.txt";
+                string strSlideSizeFile = strSource + "/SlideSizes.txt";
                 if (File.Exists(strSlideSizeFile))
                 {
                     try
@@ -262,7 +262,7 @@ namespace syrilioPDF
                     }
                 }
                 int iStart = 0;
-                Dictionary<int, string> DictSlides = new Dictionary<int, string>();
+                SortedDictionary<int, string> DictSlides = new SortedDictionary<int, string>();
                 // Get Files
                 #region
                 try
@@ -336,7 +336,7 @@ namespace syrilioPDF
                 strOut = strOut + "obj.filters.item(0).apply();\n";
                 // This name must match the resized file written below. The zone name is part of
                 // the name so that each zone keeps its own resized copies.
-                strOut = strOut + "obj.src=\"" + strSource.Replace("\\", "/") + "/Rsz" + strZoneName + "Slide\" + indexArray[t] + \".JPG\";\n";
+                strOut = strOut + "obj.src=\"" + strSource.Replace("\\", "/") + "/Rsz" + strZoneName + "Slide\" + indexArray[t] + \".jpg\";\n";
                 strOut = strOut + "obj.filters.item(0).play();\n";
                 strOut = strOut + "obj.filters.item(0).transition=5;\n";
                 strOut = strOut + "}\n";
@@ -397,7 +397,7 @@ namespace syrilioPDF
                         string strSlideOutputName = string.Format("Rsz{0}Slide{1}.jpg", strZoneName, Slide);
                         // exists?
                         bool blReCreate = false;
-                        string strSlideOutputPath = strSource + "\\" + strSlideOutputName;
+                        string strSlideOutputPath = strSource + "/" + strSlideOutputName;
                         if (File.Exists(strSlideOutputPath))
                         {
                             Bitmap btTemp = null;
@@ -519,7 +519,7 @@ namespace syrilioPDF
                     strOut = strOut + "<body onload=\"start()\">\n";
                     // The img is set to the full zone size, so the browser scales the fitted JPG
                     // to exactly strZoneW by strZoneH.
-                    strOut = strOut + "<img id=\"MyImage\" src=\"file:///" + strSource.Replace("\\", "/") + "/Rsz" + strZoneName + "Slide" + iStart + ".JPG\" width=\"" + strZoneW + "\" height=\"" + strZoneH + "\" style=\"filter:revealtrans(duration=1,transition=5)\">";
+                    strOut = strOut + "<img id=\"MyImage\" src=\"file:///" + strSource.Replace("\\", "/") + "/Rsz" + strZoneName + "Slide" + iStart + ".jpg\" width=\"" + strZoneW + "\" height=\"" + strZoneH + "\" style=\"filter:revealtrans(duration=1,transition=5)\">";
                     strOut = strOut + "</body>\n";
                     strOut = strOut + "</html>\n";
                     // Assigning DocumentText loads the page. The body onload handler then calls
@@ -567,6 +567,7 @@ namespace syrilioPDF
                     try
                     {
                         process = Process.GetProcessById(iParentProcId);
+                        process.Dispose();
                     }
                     catch
                     {
