@@ -144,7 +144,7 @@ namespace syrilioAnalogClock
             // Fills the placeholders in the page template; the image path uses forward slashes to
             // form a file URL.
             strClock = strClock.Replace("<!--secondHand-->", strSecondHand)
-                .Replace("<!--CLOCKRADIUS-->", ClockSize.ToString())
+                .Replace("<!--CLOCKRADIUS-->", ClockRadius.ToString())
                 .Replace("<!--CLOCKIMAGE-->", "file:///" + imgPath.Replace("\\", "/"))
                 .Replace("<!--CLOCKIMAGESIZE-->", ClockSize.ToString());
 
@@ -199,7 +199,7 @@ namespace syrilioAnalogClock
                     {
                         // Throws when no process has this id, which is treated as the launcher
                         // having exited.
-                        System.Diagnostics.Process proc = System.Diagnostics.Process.GetProcessById(iParentProcId);
+                        System.Diagnostics.Process.GetProcessById(iParentProcId).Dispose();
                     }
                     catch
                     {
