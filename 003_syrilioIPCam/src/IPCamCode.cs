@@ -177,7 +177,7 @@ namespace syrilioIPCam
                 textVal = textVal.Replace("<!--IPCamUserPW-->", strPasswd);
 
                 String strExePath = Application.StartupPath;
-                String strFilePath = strExePath + "\\" + strSource.Replace(".", "_") + ".html";
+                String strFilePath = strExePath + "/" + strSource.Replace(".", "_") + ".html";
 
                 // One page per camera address, with dots turned into underscores. It is rewritten
                 // only when the filled template differs.
@@ -271,7 +271,7 @@ namespace syrilioIPCam
                     {
                         // GetProcessById throws when no process has this ID, which ends this
                         // window.
-                        Process proc = Process.GetProcessById(iParentProcId);
+                        Process.GetProcessById(iParentProcId).Dispose();
                     }
                     catch (Exception)
                     {
