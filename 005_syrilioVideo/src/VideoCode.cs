@@ -198,7 +198,7 @@ namespace syrilioVideo
             {
                 try
                 {
-                    Process.GetProcessById(iParentProcId);
+                    Process.GetProcessById(iParentProcId).Dispose();
                 }
                 catch 
                 {
@@ -420,7 +420,7 @@ namespace syrilioVideo
             {
                 try
                 {
-                    Process.GetProcessById(iParentProcId);                    
+                    Process.GetProcessById(iParentProcId).Dispose();                    
                 }
                 catch
                 {

@@ -83,16 +83,16 @@ namespace Zones.Tests
         /// Starts a 60 s zone whose launcher is a process of the test's own, ends the launcher while
         /// the zone is up, and checks that the zone then closes well before its end time.
         /// </summary>
-        public static void ClosesWithLauncher(string program, Func<string, string[]> argsForLauncher)
+        public static ZoneRun ClosesWithLauncher(string program, Func<string, string[]> argsForLauncher, string trace = null)
         {
             using (Process launcher = Process.Start("sleep", "600"))
             {
-                ZoneRun run = new ZoneRun(program, null, argsForLauncher(launcher.Id.ToString()));
+                ZoneRun run = new ZoneRun(program, trace, argsForLauncher(launcher.Id.ToString()));
                 Thread.Sleep(3000);
                 Assert.False(run.HasExited, run.Text);
                 launcher.Kill();
                 launcher.WaitForExit();
-                run.WaitForExit(30);
+                return run.WaitForExit(30);
             }
         }
     }
