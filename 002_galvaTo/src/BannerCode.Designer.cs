@@ -221,7 +221,7 @@ public class BannerCode : Form
 			{
 				try
 				{
-					Process.GetProcessById(iParentProcId);
+					Process.GetProcessById(iParentProcId).Dispose();
 				}
 				catch
 				{
@@ -538,10 +538,10 @@ public class BannerCode : Form
 							}
 							else
 							{
-								bool brokenSaved = ToImage(GetPrefix(Prefix) + zone.Attributes["RSSFeed"].Value + " Network broken.", BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp\\" + baseName + "_Rss.png");
+								bool brokenSaved = ToImage(GetPrefix(Prefix) + zone.Attributes["RSSFeed"].Value + " Network broken.", BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_Rss.png");
 								if (brokenSaved)
 								{
-									fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "\\BannerTemp\\" + baseName + "_Rss.png</File>");
+									fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_Rss.png</File>");
 								}
 								break;
 							}
@@ -556,20 +556,20 @@ public class BannerCode : Form
 								XmlNode title = items.Item(i).SelectSingleNode("title");
 								if (title != null)
 								{
-									bool saved = ToImage(GetPrefix(Prefix) + title.InnerText, BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp\\" + baseName + "_" + fileIndex + ".png");
+									bool saved = ToImage(GetPrefix(Prefix) + title.InnerText, BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png");
 									if (saved)
 									{
-										fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "\\BannerTemp\\" + baseName + "_" + fileIndex + ".png</File>");
+										fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_" + fileIndex + ".png</File>");
 									}
 								}
 							}
 						}
 						catch (System.Exception)
 						{
-							bool saved = ToImage(GetPrefix(Prefix) + zone.Attributes["RSSFeed"].Value + " RSS not found.", BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp\\" + baseName + "_Rss.png");
+							bool saved = ToImage(GetPrefix(Prefix) + zone.Attributes["RSSFeed"].Value + " RSS not found.", BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_Rss.png");
 							if (saved)
 							{
-								fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "\\BannerTemp\\" + baseName + "_Rss.png</File>");
+								fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_Rss.png</File>");
 							}
 						}
 						break;
@@ -600,10 +600,10 @@ public class BannerCode : Form
 									string line = streamReader.ReadLine().ToString();
 									if (line.Length > 0)
 									{
-										bool saved = ToImage(GetPrefix(Prefix) + line, BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp\\" + baseName + "_" + fileIndex + ".png");
+										bool saved = ToImage(GetPrefix(Prefix) + line, BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png");
 										if (saved)
 										{
-											fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "\\BannerTemp\\" + baseName + "_" + fileIndex + ".png</File>");
+											fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_" + fileIndex + ".png</File>");
 										}
 									}
 								}
@@ -613,10 +613,10 @@ public class BannerCode : Form
 						}
 						catch
 						{
-							bool saved = ToImage(GetPrefix(Prefix) + BannerSource + " RSS not found.", BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp\\" + baseName + "_Text.png");
+							bool saved = ToImage(GetPrefix(Prefix) + BannerSource + " RSS not found.", BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_Text.png");
 							if (saved)
 							{
-								fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "\\BannerTemp\\" + baseName + "_Text.png</File>");
+								fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_Text.png</File>");
 							}
 						}
 						break;
@@ -646,16 +646,16 @@ public class BannerCode : Form
 							}
 							Color cornerColor = image.GetPixel(0, 0);
 							image.MakeTransparent(cornerColor);
-							image.Save(System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp\\" + baseName + "_" + fileIndex + ".png");
+							image.Save(System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png");
 							image.Dispose();
-							fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp\\" + baseName + "_" + fileIndex + ".png</File>");
+							fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png</File>");
 						}
 						else
 						{
 							fileIndex++;
 							if (zone.Attributes["File"].Value.ToLower().EndsWith(".png"))
 							{
-								System.IO.File.Copy(zone.Attributes["File"].Value, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp\\" + baseName + "_" + fileIndex + ".png", overwrite: true);
+								System.IO.File.Copy(zone.Attributes["File"].Value, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png", overwrite: true);
 							}
 							else
 							{
@@ -678,10 +678,10 @@ public class BannerCode : Form
 								{
 									image = bitmap;
 								}
-								image.Save(System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp\\" + baseName + "_" + fileIndex + ".png", ImageFormat.Png);
+								image.Save(System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png", ImageFormat.Png);
 								image.Dispose();
 							}
-							fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp\\" + baseName + "_" + fileIndex + ".png</File>");
+							fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png</File>");
 						}
 						break;
 					}

@@ -39,6 +39,8 @@ namespace Zones.Tests
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
+                    StandardOutputEncoding = Encoding.UTF8,
+                    StandardErrorEncoding = Encoding.UTF8,
                 },
             };
             process.OutputDataReceived += Keep;
