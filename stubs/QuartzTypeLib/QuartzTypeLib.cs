@@ -1,7 +1,7 @@
 // Stand-in for QuartzTypeLib, the COM type library of DirectShow (quartz.dll), which is Windows
 // only. It has just what syrilioVideo uses. It decodes and draws nothing: RenderFile only checks
-// that the file opens, and Run "plays" the clip for one second, then queues EC_COMPLETE and sends
-// the notification message to the window that SetNotifyWindow named, as the filter graph does.
+// that the file opens, and Run "plays" the clip for 0.7 s, then queues EC_COMPLETE and sends the
+// notification message to the window that SetNotifyWindow named, as the filter graph does.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,7 +51,10 @@ namespace QuartzTypeLib
     {
         const int EC_COMPLETE = 1;
         const int E_ABORT = unchecked((int)0x80004004);
-        const int PlayMilliseconds = 1000;
+        // Off the program's half-second steps, so that a completion seldom meets the end of its
+        // play length: under Mono an Application.Exit that runs inside the DoEvents of the
+        // program's WndProc is lost, and the window would stay open.
+        const int PlayMilliseconds = 700;
 
         readonly Queue<int> events = new Queue<int>();
         object playing;
