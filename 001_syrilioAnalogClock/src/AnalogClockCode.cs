@@ -107,10 +107,10 @@ namespace syrilioAnalogClock
             TimeSpan tsEndTime = new TimeSpan(Convert.ToDateTime(strEndTime).Ticks);
 
             TimeSpan temp = tsEndTime - tsStartTime;
-            temp = temp.Duration();
+            temp = temp + (tsEndTime < tsStartTime ? TimeSpan.FromDays(1) : TimeSpan.Zero);
 
             // Counts the duration in 500 ms ticks; e.g. 00:00:00 to 00:01:00 gives 60000 / 500 =
-            // 120 ticks. Duration() makes the order of start and end irrelevant.
+            // 120 ticks. An end before the start lies on the next day.
             TotalCloseCounts = Convert.ToInt32(temp.TotalMilliseconds) / 500;
 
             this.Text = strZoneName;

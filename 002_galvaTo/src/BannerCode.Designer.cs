@@ -171,7 +171,7 @@ public class BannerCode : Form
 		}
 		TimeSpan startSpan = new TimeSpan(Convert.ToDateTime(strStartTime).Ticks);
 		TimeSpan endSpan = new TimeSpan(Convert.ToDateTime(strEndTime).Ticks);
-		TimeSpan showSpan = (endSpan - startSpan).Duration();
+		TimeSpan showSpan = endSpan - startSpan + (endSpan < startSpan ? TimeSpan.FromDays(1) : TimeSpan.Zero);
 		TotalCloseCounts = Convert.ToInt32(showSpan.TotalMilliseconds) / 500;
 		Text = strZoneName;
 		GenerateBanner();

@@ -114,11 +114,11 @@ namespace syrilioIPCam
                 iParentProcId = 0;
             }
 
-            // Both times parse as times of day on the same date. Duration() makes the order
-            // irrelevant.
+            // Both times parse as times of day on the same date. An end before the start lies on
+            // the next day.
             TimeSpan tsBetween = new TimeSpan(Convert.ToDateTime(strStartTime).Ticks);
             TimeSpan teBetween = new TimeSpan(Convert.ToDateTime(strEndTime).Ticks);
-            TimeSpan ttBetween = (teBetween - tsBetween).Duration();
+            TimeSpan ttBetween = teBetween - tsBetween + (teBetween < tsBetween ? TimeSpan.FromDays(1) : TimeSpan.Zero);
             // Display time counted in 500 ms ticks. For example, 00:00:00 to 00:00:10 is 10000 ms,
             // which gives 20 ticks.
             TotalCloseCounts = Convert.ToInt32(ttBetween.TotalMilliseconds) / 500;

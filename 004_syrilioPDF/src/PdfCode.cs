@@ -184,11 +184,11 @@ namespace syrilioPDF
             }
             TimeSpan BeginTime, EndTime, SubTick;
             // Both times are parsed as today's date plus the given time of day. The ticks
-            // therefore differ only by the time of day, and Duration() makes the order of start
-            // and end irrelevant.
+            // therefore differ only by the time of day, and an end before the start lies on the
+            // next day.
             BeginTime = new TimeSpan((Convert.ToDateTime(strStartTime)).Ticks);
             EndTime = new TimeSpan((Convert.ToDateTime(strEndTime)).Ticks);
-            SubTick = (EndTime - BeginTime).Duration();
+            SubTick = EndTime - BeginTime + (EndTime < BeginTime ? TimeSpan.FromDays(1) : TimeSpan.Zero);
             // This gives the number of 500 ms polling ticks before closing. For example, 00:00:00
             // to 00:01:00 is 60000 ms, and 60000 / 500 = 120 ticks. A span under 500 ms yields 0,
             // so the window closes on the first poll.

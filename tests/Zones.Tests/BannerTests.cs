@@ -116,6 +116,15 @@ namespace Zones.Tests
         }
 
         [Fact]
+        public void ClosesAtTheEndOfASlotAcrossMidnight()
+        {
+            string[] arguments = Arguments(Banners(Zone("File", TempFile(".txt", "Open\n"))), "600", "40", "00:00:02", "0");
+            arguments[10] = "23:59:58";
+
+            Assert.InRange(ZoneRun.Finish(Program, null, arguments).Seconds, 2, 20);
+        }
+
+        [Fact]
         public void ClosesWhenTheLauncherEnds()
         {
             string banner = Banners(Zone("File", TempFile(".txt", "Open\n")));
