@@ -295,14 +295,14 @@ namespace syrilioPDF
                             }
                         }
                     }
-                    if (DictSlides.Count == 0)
-                    {
-                        NoPDFContent();
-                        return;
-                    }
                 }
                 catch
                 {
+                }
+                if (DictSlides.Count == 0)
+                {
+                    NoPDFContent();
+                    return;
                 }
                 #endregion
                 string strOut = "";

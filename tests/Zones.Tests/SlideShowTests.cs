@@ -35,14 +35,14 @@ namespace Zones.Tests
         [Fact]
         public void ShowsTheRangeInPageOrderFittedToTheZone()
         {
-            string folder = SlideFolder(5, 3, 1, 4, 2);
-            ZoneRun run = Show(folder, "2", "4");
+            string folder = SlideFolder(5, 3, 11, 1, 10, 4, 2);
+            ZoneRun run = Show(folder, "2", "10");
 
-            foreach (int page in new[] { 2, 3, 4 })
+            foreach (int page in new[] { 2, 3, 4, 5, 10 })
                 Assert.Equal(new Size(400, 300), SizeOf(Path.Combine(folder, "RszzoneASlide" + page + ".jpg")));
             Assert.False(File.Exists(Path.Combine(folder, "RszzoneASlide1.jpg")));
-            Assert.False(File.Exists(Path.Combine(folder, "RszzoneASlide5.jpg")));
-            Assert.Contains("indexArray[0]=2;\nindexArray[1]=3;\nindexArray[2]=4;\n", run.Text);
+            Assert.False(File.Exists(Path.Combine(folder, "RszzoneASlide11.jpg")));
+            Assert.Contains("indexArray[0]=2;\nindexArray[1]=3;\nindexArray[2]=4;\nindexArray[3]=5;\nindexArray[4]=10;\n", run.Text);
             Assert.Contains(folder + "/RszzoneASlide\" + indexArray[t] + \".jpg\"", run.Text);
             Assert.Contains("src=\"file:///" + folder + "/RszzoneASlide2.jpg\"", run.Text);
             Assert.Contains("window.setTimeout(\"start()\",3000)", run.Text);
