@@ -407,9 +407,10 @@ namespace syrilioVideo
             // seconds.
             if (PlayCount > TotalPlayCounts - 1)
             {
-                // With a positive repeat count, the timer closes only after all repeats finished;
-                // otherwise it closes at the play length.
-                if (int.Parse(strRepeatNum) < 1 || nCompletePlayNum == int.Parse(strRepeatNum))
+                // With a positive repeat count, the timer closes only after all repeats finished,
+                // unless no graph plays (no file, a failed render or the Video In page); otherwise
+                // it closes at the play length.
+                if (int.Parse(strRepeatNum) < 1 || nCompletePlayNum == int.Parse(strRepeatNum) || m_objMediaControl == null)
                 {
                     Application.ExitThread();
                     Application.Exit();

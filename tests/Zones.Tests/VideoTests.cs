@@ -53,14 +53,21 @@ namespace Zones.Tests
         }
 
         [Fact]
-        public void WithAMissingFileStaysHiddenUntilTheLauncherEnds()
+        public void WithAMissingFileStaysHiddenUntilThePlayLength()
         {
-            ZoneRun run = ZoneRun.ClosesWithLauncher(Program, launcher => Video(Clip + "-missing", "N", "1", "2", launcher),
-                "T:QuartzTypeLib.FilgraphManager,M:System.Windows.Forms.Form:set_Opacity");
+            ZoneRun run = ZoneRun.Finish(Program, "T:QuartzTypeLib.FilgraphManager,M:System.Windows.Forms.Form:set_Opacity",
+                Video(Clip + "-missing", "N", "1", "2"));
 
             Assert.DoesNotContain("QuartzTypeLib.FilgraphManager:", run.Text);
             Assert.Contains("set_Opacity (double)(this:", run.Text);
             Assert.DoesNotContain("1.000000)", run.Text);
+            Assert.InRange(run.Seconds, 2, 20);
+        }
+
+        [Fact]
+        public void ClosesWhenTheLauncherEnds()
+        {
+            ZoneRun.ClosesWithLauncher(Program, launcher => Video(Clip + "-missing", "N", "1", "60", launcher));
         }
     }
 }
