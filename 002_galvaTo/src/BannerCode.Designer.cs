@@ -334,7 +334,7 @@ public class BannerCode : Form
 				stringFormat.LineAlignment = StringAlignment.Center;
 				stringFormat.FormatFlags = StringFormatFlags.NoWrap;
 			}
-			Font font = new Font(strFontType, int.Parse(strFontSize), fontStyle);
+			using Font font = new Font(strFontType, int.Parse(strFontSize), fontStyle);
 			Bitmap bitmap = new Bitmap(1, 1, PixelFormat.Format32bppArgb);
 			Graphics graphics = Graphics.FromImage(bitmap);
 			SizeF textSize = graphics.MeasureString(drawText, font);
@@ -364,17 +364,21 @@ public class BannerCode : Form
 			graphics = Graphics.FromImage(bitmap);
 			if (strBGTransparent.Equals("1"))
 			{
-				graphics.FillRectangle(new SolidBrush(Color.Transparent), new Rectangle(0, 0, width, height));
+				using SolidBrush brush = new SolidBrush(Color.Transparent);
+				graphics.FillRectangle(brush, new Rectangle(0, 0, width, height));
 			}
 			else
 			{
-				graphics.FillRectangle(new SolidBrush(GetColor(strBGColor)), new Rectangle(0, 0, width, height));
+				using SolidBrush brush = new SolidBrush(GetColor(strBGColor));
+				graphics.FillRectangle(brush, new Rectangle(0, 0, width, height));
 			}
 			if (int.Parse(strShadowLevel) > 0)
 			{
-				graphics.DrawString(drawText, font, new SolidBrush(GetColor(strShadowColor)), new Rectangle(int.Parse(strShadowLevel), int.Parse(strShadowLevel), width, height), stringFormat);
+				using SolidBrush shadowBrush = new SolidBrush(GetColor(strShadowColor));
+				graphics.DrawString(drawText, font, shadowBrush, new Rectangle(int.Parse(strShadowLevel), int.Parse(strShadowLevel), width, height), stringFormat);
 			}
-			graphics.DrawString(drawText, font, new SolidBrush(GetColor(strFontColor)), new Rectangle(0, 0, width, height), stringFormat);
+			using SolidBrush fontBrush = new SolidBrush(GetColor(strFontColor));
+			graphics.DrawString(drawText, font, fontBrush, new Rectangle(0, 0, width, height), stringFormat);
 			if (strStyle.Equals("V"))
 			{
 				if (strTextRotateDeggree.Equals("1"))
@@ -509,7 +513,7 @@ public class BannerCode : Form
 							{
 								try
 								{
-									XmlTextReader xmlReader = new XmlTextReader(zone.Attributes["RSSFeed"].Value);
+									using XmlTextReader xmlReader = new XmlTextReader(zone.Attributes["RSSFeed"].Value);
 									xmlReader.XmlResolver = null;
 									feed.Load(xmlReader);
 								}
@@ -593,11 +597,11 @@ public class BannerCode : Form
 							ShadowColor = zone.Attributes["ShadowColor"].Value;
 							if (System.IO.File.Exists(zone.Attributes["File"].Value))
 							{
-								System.IO.StreamReader streamReader = new System.IO.StreamReader(zone.Attributes["File"].Value, System.Text.Encoding.Default);
+								using System.IO.StreamReader streamReader = new System.IO.StreamReader(zone.Attributes["File"].Value, System.Text.Encoding.Default);
 								do
 								{
 									fileIndex++;
-									string line = streamReader.ReadLine().ToString();
+									string line = streamReader.ReadLine() ?? string.Empty;
 									if (line.Length > 0)
 									{
 										bool saved = ToImage(GetPrefix(Prefix) + line, BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png");
@@ -987,7 +991,7 @@ public class BannerCode : Form
 							{
 								try
 								{
-									XmlTextReader xmlReader = new XmlTextReader(zone.Attributes["RSSFeed"].Value);
+									using XmlTextReader xmlReader = new XmlTextReader(zone.Attributes["RSSFeed"].Value);
 									xmlReader.XmlResolver = null;
 									feed.Load(xmlReader);
 									loaded = true;
@@ -1232,11 +1236,11 @@ public class BannerCode : Form
 							GetEffectTags(ref startTags, ref endTags);
 							if (System.IO.File.Exists(zone.Attributes["File"].Value))
 							{
-								System.IO.StreamReader streamReader = new System.IO.StreamReader(zone.Attributes["File"].Value, System.Text.Encoding.Default);
+								using System.IO.StreamReader streamReader = new System.IO.StreamReader(zone.Attributes["File"].Value, System.Text.Encoding.Default);
 								string lines = string.Empty;
 								do
 								{
-									string line = streamReader.ReadLine().ToString();
+									string line = streamReader.ReadLine() ?? string.Empty;
 									if (line.Length > 0)
 									{
 										string message = MergeMultilinesStringToOne(line);
@@ -1511,7 +1515,7 @@ public class BannerCode : Form
 			{
 				fontStyle &= ~FontStyle.Underline;
 			}
-			Font font = new Font(fonttype, fontsize, fontStyle, GraphicsUnit.Pixel);
+			using Font font = new Font(fonttype, fontsize, fontStyle, GraphicsUnit.Pixel);
 			text = text.Trim();
 			string padded = string.Empty;
 			if (style.ToUpper() == "HL" || style.ToUpper() == "HR")
