@@ -59,19 +59,19 @@ namespace syrilioAnalogClock
             // count uses the defaults.
             if (strArgs.Length == 14)
             {
-                strZoneName = strArgs[1].ToString();
-                strZoneX = strArgs[2].ToString();
-                strZoneY = strArgs[3].ToString();
-                strZoneW = strArgs[4].ToString();
-                strZoneH = strArgs[5].ToString();
-                strSource = strArgs[6].ToString();
-                strBgTransparent = strArgs[7].ToString();
-                strSecondHand = strArgs[8].ToString();
-                strDisplayIndex = strArgs[9].ToString();
-                strStartTime = strArgs[10].ToString();
-                strEndTime = strArgs[11].ToString();
-                strOrder = strArgs[12].ToString();
-                iParentProcId = int.Parse(strArgs[13].ToString());
+                strZoneName = strArgs[1];
+                strZoneX = strArgs[2];
+                strZoneY = strArgs[3];
+                strZoneW = strArgs[4];
+                strZoneH = strArgs[5];
+                strSource = strArgs[6];
+                strBgTransparent = strArgs[7];
+                strSecondHand = strArgs[8];
+                strDisplayIndex = strArgs[9];
+                strStartTime = strArgs[10];
+                strEndTime = strArgs[11];
+                strOrder = strArgs[12];
+                iParentProcId = int.Parse(strArgs[13]);
             }
             else
             {

@@ -137,20 +137,20 @@ public class BannerCode : Form
 		string[] commandLineArgs = System.Environment.GetCommandLineArgs();
 		if (commandLineArgs.Length == 15)
 		{
-			strZoneName = commandLineArgs[1].ToString();
-			strZoneX = commandLineArgs[2].ToString();
-			strZoneY = commandLineArgs[3].ToString();
-			strZoneW = commandLineArgs[4].ToString();
-			strZoneH = commandLineArgs[5].ToString();
-			strSource = commandLineArgs[6].ToString();
-			strBannerName = commandLineArgs[7].ToString();
-			strCreate = commandLineArgs[8].ToString();
-			fFontScaleRatio = float.Parse(commandLineArgs[9].ToString());
-			strDisplayIndex = commandLineArgs[10].ToString();
-			strStartTime = commandLineArgs[11].ToString();
-			strEndTime = commandLineArgs[12].ToString();
-			strOrder = commandLineArgs[13].ToString();
-			iParentProcId = int.Parse(commandLineArgs[14].ToString());
+			strZoneName = commandLineArgs[1];
+			strZoneX = commandLineArgs[2];
+			strZoneY = commandLineArgs[3];
+			strZoneW = commandLineArgs[4];
+			strZoneH = commandLineArgs[5];
+			strSource = commandLineArgs[6];
+			strBannerName = commandLineArgs[7];
+			strCreate = commandLineArgs[8];
+			fFontScaleRatio = float.Parse(commandLineArgs[9]);
+			strDisplayIndex = commandLineArgs[10];
+			strStartTime = commandLineArgs[11];
+			strEndTime = commandLineArgs[12];
+			strOrder = commandLineArgs[13];
+			iParentProcId = int.Parse(commandLineArgs[14]);
 		}
 		else
 		{

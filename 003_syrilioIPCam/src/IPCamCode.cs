@@ -76,23 +76,23 @@ namespace syrilioIPCam
             // falls back to the built-in test values.
             if (args.Length == 17)
             {
-                strZoneName = args[1].ToString();
-                strZoneX = args[2].ToString();
-                strZoneY = args[3].ToString();
-                strZoneW = args[4].ToString();
-                strZoneH = args[5].ToString();
-                strSource = args[6].ToString();
+                strZoneName = args[1];
+                strZoneX = args[2];
+                strZoneY = args[3];
+                strZoneW = args[4];
+                strZoneH = args[5];
+                strSource = args[6];
                 // Adds a trailing separator.
-                strMediaStorage = args[7].ToString() + "\\";
-                strMoveX = args[8].ToString();
-                strMoveY = args[9].ToString();
-                strUser = args[10].ToString();
-                strPasswd = args[11].ToString();
-                strDisplayIndex = args[12].ToString();
-                strStartTime = args[13].ToString();
-                strEndTime = args[14].ToString();
-                strOrder = args[15].ToString();
-                iParentProcId = int.Parse(args[16].ToString());
+                strMediaStorage = args[7] + "\\";
+                strMoveX = args[8];
+                strMoveY = args[9];
+                strUser = args[10];
+                strPasswd = args[11];
+                strDisplayIndex = args[12];
+                strStartTime = args[13];
+                strEndTime = args[14];
+                strOrder = args[15];
+                iParentProcId = int.Parse(args[16]);
             }
             else
             {

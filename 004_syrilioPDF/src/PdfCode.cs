@@ -150,20 +150,20 @@ namespace syrilioPDF
             // including the parent process id of 0.
             if (args.Length == 15)
             {
-                strZoneName = args[1].ToString();
-                strZoneX = args[2].ToString();
-                strZoneY = args[3].ToString();
-                strZoneW = args[4].ToString();
-                strZoneH = args[5].ToString();
-                strSource = args[6].ToString();
-                strTransSpeed = args[7].ToString();
-                strPageFrom = args[8].ToString();
-                strPageTo = args[9].ToString();
-                strDisplayIndex = args[10].ToString();
-                strStartTime = args[11].ToString();
-                strEndTime = args[12].ToString();
-                strOrder = args[13].ToString();
-                iParentProcId = int.Parse(args[14].ToString());
+                strZoneName = args[1];
+                strZoneX = args[2];
+                strZoneY = args[3];
+                strZoneW = args[4];
+                strZoneH = args[5];
+                strSource = args[6];
+                strTransSpeed = args[7];
+                strPageFrom = args[8];
+                strPageTo = args[9];
+                strDisplayIndex = args[10];
+                strStartTime = args[11];
+                strEndTime = args[12];
+                strOrder = args[13];
+                iParentProcId = int.Parse(args[14]);
             }
             else
             {

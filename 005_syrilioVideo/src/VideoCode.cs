@@ -133,23 +133,23 @@ namespace syrilioVideo
             // back to the built-in demo zone below.
             if (args.Length == 16)
             {
-                strZoneName = args[1].ToString();
-                strZoneX = args[2].ToString();
-                strZoneY = args[3].ToString();
-                strZoneW = args[4].ToString();
-                strZoneH = args[5].ToString();
-                strSource = args[6].ToString();
-                strMute = args[7].ToString();
-                strVolume = args[8].ToString();
-                strRepeatNum = args[9].ToString();
-                strPlayLength = args[10].ToString();
-                strDisplayIndex = args[11].ToString();
-                strStartTime = args[12].ToString();
-                strEndTime = args[13].ToString();
-                strOrder = args[14].ToString();
+                strZoneName = args[1];
+                strZoneX = args[2];
+                strZoneY = args[3];
+                strZoneW = args[4];
+                strZoneH = args[5];
+                strSource = args[6];
+                strMute = args[7];
+                strVolume = args[8];
+                strRepeatNum = args[9];
+                strPlayLength = args[10];
+                strDisplayIndex = args[11];
+                strStartTime = args[12];
+                strEndTime = args[13];
+                strOrder = args[14];
                 // The last argument is the parent process id; zero disables the parent-alive
                 // check.
-                iParentProcId = int.Parse(args[15].ToString());
+                iParentProcId = int.Parse(args[15]);
             }
             else
             {
