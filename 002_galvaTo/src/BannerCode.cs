@@ -118,8 +118,8 @@ public class BannerCode : Form
 		get
 		{
 			CreateParams createParams = base.CreateParams;
-			createParams.ExStyle |= 134217728;
-			createParams.ExStyle &= -262145;
+			createParams.ExStyle |= 0x08000000; // WS_EX_NOACTIVATE
+			createParams.ExStyle &= ~0x00040000; // WS_EX_APPWINDOW
 			return createParams;
 		}
 	}
@@ -819,7 +819,7 @@ public class BannerCode : Form
 							FontSize = zone.Attributes["FontSize"].Value;
 							ShadowLevel = zone.Attributes["ShadowLevel"].Value;
 							ShadowColor = zone.Attributes["ShadowColor"].Value;
-							int size = (int)(fFontScaleRatio * (float)int.Parse(FontSize));
+							int size = (int)(fFontScaleRatio * int.Parse(FontSize));
 							string scaledFontSize = size.ToString();
 							bool found = false;
 							foreach (TextStyle style in styles)
@@ -897,7 +897,7 @@ public class BannerCode : Form
 							ShadowLevel = zone.Attributes["ShadowLevel"].Value;
 							ShadowColor = zone.Attributes["ShadowColor"].Value;
 							string reloadInterval = zone.Attributes["ReloadInterval"].Value;
-							int size = (int)(fFontScaleRatio * (float)int.Parse(FontSize));
+							int size = (int)(fFontScaleRatio * int.Parse(FontSize));
 							string scaledFontSize = size.ToString();
 							try
 							{
@@ -982,7 +982,7 @@ public class BannerCode : Form
 									}
 								}
 							}
-							zoneLength = (int)((double)zoneLength * 1.1);
+							zoneLength = (int)(zoneLength * 1.1);
 							GetEffectTags(ref startTags, ref endTags);
 							XmlDocument feed = new XmlDocument();
 							feed.XmlResolver = null;
@@ -1123,11 +1123,11 @@ public class BannerCode : Form
 							string message = zone.Attributes["RSSFeed"].Value + " RSS not found.";
 							if (!overflow)
 							{
-								int size = (int)(fFontScaleRatio * (float)int.Parse(FontSize));
+								int size = (int)(fFontScaleRatio * int.Parse(FontSize));
 								string scaledFontSize = size.ToString();
 								int length = GetStringPixelLength(message, strStyle, Prefix, FontType, int.Parse(scaledFontSize), FontBold, Italics, StrikeoutLine, UnderLine);
 								int zoneLength = ((!(strStyle.ToUpper() == "HL") && !(strStyle.ToUpper() == "HR")) ? int.Parse(strZoneH) : int.Parse(strZoneW));
-								zoneLength = (int)((double)zoneLength * 1.1);
+								zoneLength = (int)(zoneLength * 1.1);
 								if (totalLength + length > zoneLength)
 								{
 									overflow = true;
@@ -1158,7 +1158,7 @@ public class BannerCode : Form
 							BGColor = zone.Attributes["BGColor"].Value;
 							ShadowLevel = zone.Attributes["ShadowLevel"].Value;
 							ShadowColor = zone.Attributes["ShadowColor"].Value;
-							int size = (int)(fFontScaleRatio * (float)int.Parse(FontSize));
+							int size = (int)(fFontScaleRatio * int.Parse(FontSize));
 							string scaledFontSize = size.ToString();
 							int zoneLength;
 							if (strStyle.ToUpper() == "HL" || strStyle.ToUpper() == "HR")
@@ -1232,7 +1232,7 @@ public class BannerCode : Form
 									}
 								}
 							}
-							zoneLength = (int)((double)zoneLength * 1.1);
+							zoneLength = (int)(zoneLength * 1.1);
 							GetEffectTags(ref startTags, ref endTags);
 							if (System.IO.File.Exists(zone.Attributes["File"].Value))
 							{
@@ -1270,11 +1270,11 @@ public class BannerCode : Form
 							string message = BannerSource + " error.";
 							if (!overflow)
 							{
-								int size = (int)(fFontScaleRatio * (float)int.Parse(FontSize));
+								int size = (int)(fFontScaleRatio * int.Parse(FontSize));
 								string scaledFontSize = size.ToString();
 								int length = GetStringPixelLength(message, strStyle, Prefix, FontType, int.Parse(scaledFontSize), FontBold, Italics, StrikeoutLine, UnderLine);
 								int zoneLength = ((!(strStyle.ToUpper() == "HL") && !(strStyle.ToUpper() == "HR")) ? int.Parse(strZoneH) : int.Parse(strZoneW));
-								zoneLength = (int)((double)zoneLength * 1.1);
+								zoneLength = (int)(zoneLength * 1.1);
 								if (totalLength + length > zoneLength)
 								{
 									overflow = true;
@@ -1359,7 +1359,7 @@ public class BannerCode : Form
 					int repeatCount = 1;
 					if (!overflow && totalLength > 0)
 					{
-						repeatCount = (int)Math.Ceiling(double.Parse(strZoneW) * 1.1 / (double)totalLength);
+						repeatCount = (int)Math.Ceiling(double.Parse(strZoneW) * 1.1 / totalLength);
 						if (repeatCount < 1)
 						{
 							repeatCount = 1;
@@ -1377,7 +1377,7 @@ public class BannerCode : Form
 					int repeatCount = 1;
 					if (!overflow && totalLength > 0)
 					{
-						repeatCount = (int)Math.Ceiling(double.Parse(strZoneH) * 1.1 / (double)totalLength);
+						repeatCount = (int)Math.Ceiling(double.Parse(strZoneH) * 1.1 / totalLength);
 						if (repeatCount < 1)
 						{
 							repeatCount = 1;

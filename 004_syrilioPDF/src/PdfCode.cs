@@ -267,7 +267,7 @@ namespace syrilioPDF
                 #region
                 try
                 {
-                    string strSearchPattern = string.Format("Slide*.png");
+                    string strSearchPattern = "Slide*.png";
                     string[] filePaths = Directory.GetFiles(strSource, strSearchPattern);
                     if (filePaths.Length == 0)
                     {
@@ -390,7 +390,7 @@ namespace syrilioPDF
                         // This is the uniform scale that fits the zone. For example, 1920x1080
                         // into 960x650 gives min(0.5, 0.60) = 0.5, which yields 960x540. The int
                         // casts truncate.
-                        Fit = Math.Min((double)double.Parse(strZoneW) / InputWidth, (double)double.Parse(strZoneH) / InputHeight);
+                        Fit = Math.Min(double.Parse(strZoneW) / InputWidth, double.Parse(strZoneH) / InputHeight);
                         OutputWidth = (int)(InputWidth * Fit);
                         OutputHeight = (int)(InputHeight * Fit);
                         // contain image name
@@ -524,7 +524,7 @@ namespace syrilioPDF
                     strOut = strOut + "</html>\n";
                     // Assigning DocumentText loads the page. The body onload handler then calls
                     // start(), which shows position 0 right away.
-                    webBrowser1.DocumentText = strOut.ToString();
+                    webBrowser1.DocumentText = strOut;
                 }
                 catch
                 {
