@@ -127,14 +127,14 @@ public class BannerCode : Form
 	public BannerCode()
 	{
 		this.InitializeComponent();
-		System.Windows.Forms.Cursor.Hide();
+		Cursor.Hide();
 	}
 
 	private void BannerCode_Load(object sender, EventArgs e)
 	{
 		CloseCount = 0;
 		dtStart = DateTime.Now;
-		string[] commandLineArgs = System.Environment.GetCommandLineArgs();
+		string[] commandLineArgs = Environment.GetCommandLineArgs();
 		if (commandLineArgs.Length == 15)
 		{
 			strZoneName = commandLineArgs[1];
@@ -159,7 +159,7 @@ public class BannerCode : Form
 			strZoneY = "150";
 			strZoneW = "64";
 			strZoneH = "600";
-			strSource = System.AppDomain.CurrentDomain.BaseDirectory + "demo3.xml";
+			strSource = AppDomain.CurrentDomain.BaseDirectory + "demo3.xml";
 			strBannerName = "";
 			strCreate = "true";
 			fFontScaleRatio = 0.8f;
@@ -177,7 +177,7 @@ public class BannerCode : Form
 		GenerateBanner();
 		AutoClose.RunWorkerAsync();
 		Screen screen = Screen.AllScreens[int.Parse(strDisplayIndex)];
-		StartPosition = System.Windows.Forms.FormStartPosition.Manual;
+		StartPosition = FormStartPosition.Manual;
 		base.Location = new Point(screen.Bounds.Location.X + int.Parse(strZoneX), screen.Bounds.Location.Y + int.Parse(strZoneY));
 		base.ClientSize = new Size(int.Parse(strZoneW), int.Parse(strZoneH));
 		UpOpacity.RunWorkerAsync();
@@ -212,8 +212,8 @@ public class BannerCode : Form
 		dtStart = now;
 		if (CloseCount > TotalCloseCounts - 1)
 		{
-			System.Windows.Forms.Application.ExitThread();
-			System.Windows.Forms.Application.Exit();
+			Application.ExitThread();
+			Application.Exit();
 		}
 		else
 		{
@@ -225,8 +225,8 @@ public class BannerCode : Form
 				}
 				catch
 				{
-					System.Windows.Forms.Application.Exit();
-					System.Windows.Forms.Application.ExitThread();
+					Application.Exit();
+					Application.ExitThread();
 					return;
 				}
 			}
@@ -245,7 +245,7 @@ public class BannerCode : Form
 		{
 			return ColorTranslator.FromHtml("#" + strHtmlColor);
 		}
-		catch (System.Exception)
+		catch (Exception)
 		{
 			return Color.White;
 		}
@@ -429,7 +429,7 @@ public class BannerCode : Form
 					}
 				}
 			}
-			catch (System.Exception)
+			catch (Exception)
 			{
 			}
 		}
@@ -517,13 +517,13 @@ public class BannerCode : Form
 									xmlReader.XmlResolver = null;
 									feed.Load(xmlReader);
 								}
-								catch (System.Exception)
+								catch (Exception)
 								{
 									webBrowser1.Navigate(zone.Attributes["RSSFeed"].Value);
 									while (webBrowser1.ReadyState != WebBrowserReadyState.Complete)
 									{
 										System.Threading.Thread.Sleep(50);
-										System.Windows.Forms.Application.DoEvents();
+										Application.DoEvents();
 									}
 									if (webBrowser1.DocumentType == "XML Document")
 									{
@@ -542,10 +542,10 @@ public class BannerCode : Form
 							}
 							else
 							{
-								bool brokenSaved = ToImage(GetPrefix(Prefix) + zone.Attributes["RSSFeed"].Value + " Network broken.", BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_Rss.png");
+								bool brokenSaved = ToImage(GetPrefix(Prefix) + zone.Attributes["RSSFeed"].Value + " Network broken.", BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_Rss.png");
 								if (brokenSaved)
 								{
-									fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_Rss.png</File>");
+									fileList.Append("<File>" + AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_Rss.png</File>");
 								}
 								break;
 							}
@@ -560,20 +560,20 @@ public class BannerCode : Form
 								XmlNode title = items.Item(i).SelectSingleNode("title");
 								if (title != null)
 								{
-									bool saved = ToImage(GetPrefix(Prefix) + title.InnerText, BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png");
+									bool saved = ToImage(GetPrefix(Prefix) + title.InnerText, BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png");
 									if (saved)
 									{
-										fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_" + fileIndex + ".png</File>");
+										fileList.Append("<File>" + AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_" + fileIndex + ".png</File>");
 									}
 								}
 							}
 						}
-						catch (System.Exception)
+						catch (Exception)
 						{
-							bool saved = ToImage(GetPrefix(Prefix) + zone.Attributes["RSSFeed"].Value + " RSS not found.", BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_Rss.png");
+							bool saved = ToImage(GetPrefix(Prefix) + zone.Attributes["RSSFeed"].Value + " RSS not found.", BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_Rss.png");
 							if (saved)
 							{
-								fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_Rss.png</File>");
+								fileList.Append("<File>" + AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_Rss.png</File>");
 							}
 						}
 						break;
@@ -604,10 +604,10 @@ public class BannerCode : Form
 									string line = streamReader.ReadLine() ?? string.Empty;
 									if (line.Length > 0)
 									{
-										bool saved = ToImage(GetPrefix(Prefix) + line, BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png");
+										bool saved = ToImage(GetPrefix(Prefix) + line, BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png");
 										if (saved)
 										{
-											fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_" + fileIndex + ".png</File>");
+											fileList.Append("<File>" + AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_" + fileIndex + ".png</File>");
 										}
 									}
 								}
@@ -617,10 +617,10 @@ public class BannerCode : Form
 						}
 						catch
 						{
-							bool saved = ToImage(GetPrefix(Prefix) + BannerSource + " RSS not found.", BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_Text.png");
+							bool saved = ToImage(GetPrefix(Prefix) + BannerSource + " RSS not found.", BannerStyle, FontType, FontSize, FontBold, Italics, StrikeoutLine, UnderLine, TextRotateDeggree, FontColor, BGColor, ShadowLevel, ShadowColor, BGTransparent, Direction, AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_Text.png");
 							if (saved)
 							{
-								fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_Text.png</File>");
+								fileList.Append("<File>" + AppDomain.CurrentDomain.BaseDirectory + "/BannerTemp/" + baseName + "_Text.png</File>");
 							}
 						}
 						break;
@@ -650,16 +650,16 @@ public class BannerCode : Form
 							}
 							Color cornerColor = image.GetPixel(0, 0);
 							image.MakeTransparent(cornerColor);
-							image.Save(System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png");
+							image.Save(AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png");
 							image.Dispose();
-							fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png</File>");
+							fileList.Append("<File>" + AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png</File>");
 						}
 						else
 						{
 							fileIndex++;
 							if (zone.Attributes["File"].Value.ToLower().EndsWith(".png"))
 							{
-								System.IO.File.Copy(zone.Attributes["File"].Value, System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png", overwrite: true);
+								System.IO.File.Copy(zone.Attributes["File"].Value, AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png", overwrite: true);
 							}
 							else
 							{
@@ -682,10 +682,10 @@ public class BannerCode : Form
 								{
 									image = bitmap;
 								}
-								image.Save(System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png", ImageFormat.Png);
+								image.Save(AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png", ImageFormat.Png);
 								image.Dispose();
 							}
-							fileList.Append("<File>" + System.AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png</File>");
+							fileList.Append("<File>" + AppDomain.CurrentDomain.BaseDirectory + "BannerTemp/" + baseName + "_" + fileIndex + ".png</File>");
 						}
 						break;
 					}
@@ -701,7 +701,7 @@ public class BannerCode : Form
 				html.Append("<style type=\"text/css\">");
 				html.Append("<!--body { margin-left: 0px; margin-top: 0px; margin-right: 0px; margin-bottom: 0px; background-color: Linen; }-->");
 				html.Append("</style>");
-				html.Append(galvaTo.Properties.Resources.Banner);
+				html.Append(Properties.Resources.Banner);
 				html.Append("</head>");
 				html.Append("<body>");
 				if (strStyle.ToUpper() == "HL" || strStyle.ToUpper() == "HR")
@@ -716,7 +716,7 @@ public class BannerCode : Form
 				}
 				int zoneLength = 0;
 				int filledLength = 0;
-				zoneLength = ((!(strStyle.ToUpper() == "HL") && !(strStyle.ToUpper() == "HR")) ? int.Parse(strZoneH) : int.Parse(strZoneW));
+				zoneLength = ((strStyle.ToUpper() == "HL" || strStyle.ToUpper() == "HR") ? int.Parse(strZoneW) : int.Parse(strZoneH));
 				while (filledLength <= zoneLength && fileNodes.Count > 0)
 				{
 					foreach (XmlNode fileNode in fileNodes)
@@ -789,7 +789,7 @@ public class BannerCode : Form
 					ReloadRSS.RunWorkerAsync();
 				}
 			}
-			catch (System.Exception)
+			catch (Exception)
 			{
 			}
 		}
@@ -935,7 +935,7 @@ public class BannerCode : Form
 								iWriteTagState = 2;
 								zoneHtml.AppendLine(" <tr>");
 								iWriteTagState = 3;
-								string vAlign = ((!(FontAlign == "0")) ? ((!(FontAlign == "1")) ? "bottom" : "middle") : "top");
+								string vAlign = (FontAlign == "0" ? "top" : FontAlign == "1" ? "middle" : "bottom");
 								foreach (TextStyle style in styles)
 								{
 									if (style.MatchStyles("#" + FontColor, FontType, scaledFontSize, ShadowLevel, "#" + ShadowColor))
@@ -970,7 +970,7 @@ public class BannerCode : Form
 									zoneHtml.AppendLine(" <table border=\"0\" cellspacing=\"0\" cellpadding=\"0\" style=\"width:" + strZoneW + "px; background-color:#" + keyHex + ";\">");
 								}
 								iWriteTagState = 3;
-								zoneHtml.AppendLine(" <tr valign=\"middle\" align=\"" + ((!(FontAlign == "0")) ? ((!(FontAlign == "1")) ? "right" : "center") : "left") + "\">");
+								zoneHtml.AppendLine(" <tr valign=\"middle\" align=\"" + (FontAlign == "0" ? "left" : FontAlign == "1" ? "center" : "right") + "\">");
 								iWriteTagState = 4;
 								foreach (TextStyle style in styles)
 								{
@@ -996,13 +996,13 @@ public class BannerCode : Form
 									feed.Load(xmlReader);
 									loaded = true;
 								}
-								catch (System.Exception)
+								catch (Exception)
 								{
 									webBrowser1.Navigate(zone.Attributes["RSSFeed"].Value);
 									while (webBrowser1.ReadyState != WebBrowserReadyState.Complete)
 									{
 										System.Threading.Thread.Sleep(50);
-										System.Windows.Forms.Application.DoEvents();
+										Application.DoEvents();
 									}
 									if (webBrowser1.DocumentType == "XML Document")
 									{
@@ -1118,7 +1118,7 @@ public class BannerCode : Form
 								zoneHtml.AppendLine(titles);
 							}
 						}
-						catch (System.Exception)
+						catch (Exception)
 						{
 							string message = zone.Attributes["RSSFeed"].Value + " RSS not found.";
 							if (!overflow)
@@ -1126,7 +1126,7 @@ public class BannerCode : Form
 								int size = (int)(fFontScaleRatio * int.Parse(FontSize));
 								string scaledFontSize = size.ToString();
 								int length = GetStringPixelLength(message, strStyle, Prefix, FontType, int.Parse(scaledFontSize), FontBold, Italics, StrikeoutLine, UnderLine);
-								int zoneLength = ((!(strStyle.ToUpper() == "HL") && !(strStyle.ToUpper() == "HR")) ? int.Parse(strZoneH) : int.Parse(strZoneW));
+								int zoneLength = ((strStyle.ToUpper() == "HL" || strStyle.ToUpper() == "HR") ? int.Parse(strZoneW) : int.Parse(strZoneH));
 								zoneLength = (int)(zoneLength * 1.1);
 								if (totalLength + length > zoneLength)
 								{
@@ -1185,7 +1185,7 @@ public class BannerCode : Form
 								iWriteTagState = 2;
 								zoneHtml.AppendLine(" <tr>");
 								iWriteTagState = 3;
-								string vAlign = ((!(FontAlign == "0")) ? ((!(FontAlign == "1")) ? "bottom" : "middle") : "top");
+								string vAlign = (FontAlign == "0" ? "top" : FontAlign == "1" ? "middle" : "bottom");
 								foreach (TextStyle style in styles)
 								{
 									if (style.MatchStyles("#" + FontColor, FontType, scaledFontSize, ShadowLevel, "#" + ShadowColor))
@@ -1220,7 +1220,7 @@ public class BannerCode : Form
 									zoneHtml.AppendLine(" <table border=\"0\" cellspacing=\"0\" cellpadding=\"0\" style=\"width:" + strZoneW + "px; background-color:#" + keyHex + ";\">");
 								}
 								iWriteTagState = 3;
-								zoneHtml.AppendLine(" <tr valign=\"middle\" align=\"" + ((!(FontAlign == "0")) ? ((!(FontAlign == "1")) ? "right" : "center") : "left") + "\">");
+								zoneHtml.AppendLine(" <tr valign=\"middle\" align=\"" + (FontAlign == "0" ? "left" : FontAlign == "1" ? "center" : "right") + "\">");
 								iWriteTagState = 4;
 								foreach (TextStyle style in styles)
 								{
@@ -1265,7 +1265,7 @@ public class BannerCode : Form
 								zoneHtml.AppendLine(lines);
 							}
 						}
-						catch (System.Exception)
+						catch (Exception)
 						{
 							string message = BannerSource + " error.";
 							if (!overflow)
@@ -1273,7 +1273,7 @@ public class BannerCode : Form
 								int size = (int)(fFontScaleRatio * int.Parse(FontSize));
 								string scaledFontSize = size.ToString();
 								int length = GetStringPixelLength(message, strStyle, Prefix, FontType, int.Parse(scaledFontSize), FontBold, Italics, StrikeoutLine, UnderLine);
-								int zoneLength = ((!(strStyle.ToUpper() == "HL") && !(strStyle.ToUpper() == "HR")) ? int.Parse(strZoneH) : int.Parse(strZoneW));
+								int zoneLength = ((strStyle.ToUpper() == "HL" || strStyle.ToUpper() == "HR") ? int.Parse(strZoneW) : int.Parse(strZoneH));
 								zoneLength = (int)(zoneLength * 1.1);
 								if (totalLength + length > zoneLength)
 								{
@@ -1348,7 +1348,7 @@ public class BannerCode : Form
 					page.AppendLine("}");
 				}
 				page.AppendLine("</style>");
-				page.AppendLine(galvaTo.Properties.Resources.Banner);
+				page.AppendLine(Properties.Resources.Banner);
 				page.AppendLine("</head>");
 				page.AppendLine("<body>");
 				page.AppendLine("<nobr>");
@@ -1423,7 +1423,7 @@ public class BannerCode : Form
 					ReloadRSS.RunWorkerAsync();
 				}
 			}
-			catch (System.Exception)
+			catch (Exception)
 			{
 			}
 		}
@@ -1433,7 +1433,7 @@ public class BannerCode : Form
 	{
 		startTags = string.Empty;
 		endTags = string.Empty;
-		if (!(StrikeoutLine == "0") || !(UnderLine == "0"))
+		if (StrikeoutLine != "0" || UnderLine != "0")
 		{
 			if (UnderLine == "0")
 			{
@@ -1585,7 +1585,7 @@ public class BannerCode : Form
 			while (webBrowser1.ReadyState != WebBrowserReadyState.Complete)
 			{
 				System.Threading.Thread.Sleep(50);
-				System.Windows.Forms.Application.DoEvents();
+				Application.DoEvents();
 			}
 			UpOpacity.RunWorkerAsync();
 		}
