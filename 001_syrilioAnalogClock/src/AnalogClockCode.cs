@@ -106,12 +106,12 @@ namespace syrilioAnalogClock
             TimeSpan tsStartTime = new TimeSpan(Convert.ToDateTime(strStartTime).Ticks);
             TimeSpan tsEndTime = new TimeSpan(Convert.ToDateTime(strEndTime).Ticks);
 
-            TimeSpan temp = tsEndTime - tsStartTime;
-            temp = temp + (tsEndTime < tsStartTime ? TimeSpan.FromDays(1) : TimeSpan.Zero);
+            TimeSpan duration = tsEndTime - tsStartTime;
+            duration = duration + (tsEndTime < tsStartTime ? TimeSpan.FromDays(1) : TimeSpan.Zero);
 
             // Counts the duration in 500 ms ticks; e.g. 00:00:00 to 00:01:00 gives 60000 / 500 =
             // 120 ticks. An end before the start lies on the next day.
-            TotalCloseCounts = Convert.ToInt32(temp.TotalMilliseconds) / 500;
+            TotalCloseCounts = Convert.ToInt32(duration.TotalMilliseconds) / 500;
 
             this.Text = strZoneName;
 
@@ -177,11 +177,11 @@ namespace syrilioAnalogClock
 
             // Adds the whole half-second steps actually elapsed since the last pass, at least one,
             // so a late completion still advances by real time.
-            int diffMilliseconds = Convert.ToInt32(diff.TotalMilliseconds) / 500;
-            if (diffMilliseconds < 1)
-                diffMilliseconds = 1;
+            int ticks = Convert.ToInt32(diff.TotalMilliseconds) / 500;
+            if (ticks < 1)
+                ticks = 1;
 
-            CloseCount += diffMilliseconds;
+            CloseCount += ticks;
             dtStart = dtNow;
             // Closes once the count reaches TotalCloseCounts; a zero duration closes on the first
             // pass.

@@ -246,12 +246,12 @@ namespace syrilioIPCam
             TimeSpan ttBetween = dtNow - dtStart;
             // Elapsed time is counted in whole 500 ms ticks, at least 1. For example, a late tick
             // after 1200 ms adds 2.
-            int milliseconds = Convert.ToInt32(ttBetween.TotalMilliseconds) / 500;
-            if (milliseconds < 1)
+            int ticks = Convert.ToInt32(ttBetween.TotalMilliseconds) / 500;
+            if (ticks < 1)
             {
-                milliseconds = 1;
+                ticks = 1;
             }
-            CloseCount += milliseconds;
+            CloseCount += ticks;
             
             dtStart = dtNow;
 

@@ -237,7 +237,7 @@ namespace syrilioPDF
                     NoPDFContent();
                     return;
                 }
-                Dictionary<int, string> DictSilde = new Dictionary<int, string>();
+                Dictionary<int, string> DictSlideSizes = new Dictionary<int, string>();
                 // This optional file holds one "index^width^height" line per slide, so sizes can
                 // be known without decoding the PNG. A malformed or duplicate line stops the
                 // reading, but entries added before it are kept.
@@ -253,7 +253,7 @@ namespace syrilioPDF
                             {
                                 // strLine, SlideIndex^SlideWidth^SlideHeight
                                 string[] ss = strLine.Split("^".ToCharArray());
-                                DictSilde.Add(int.Parse(ss[0]), ss[1] + "x" + ss[2]);
+                                DictSlideSizes.Add(int.Parse(ss[0]), ss[1] + "x" + ss[2]);
                             }
                         }
                     }
@@ -280,18 +280,18 @@ namespace syrilioPDF
                         // File names must be "Slide<number>.png". For example, "Slide12.png" gives
                         // 12. A name that does not parse ends the scan, and the slides already
                         // collected are still used.
-                        int SildeIndex = int.Parse(inputFI.Name.Substring(0, inputFI.Name.Length - 4).Replace("Slide", ""));
+                        int SlideIndex = int.Parse(inputFI.Name.Substring(0, inputFI.Name.Length - 4).Replace("Slide", ""));
                         // A start page below 1 means all pages. Otherwise only the inclusive range
                         // iPageStart to iPageEnd is kept.
                         if (iPageStart < 1)
                         {
-                            DictSlides.Add(SildeIndex, filePath);
+                            DictSlides.Add(SlideIndex, filePath);
                         }
                         else
                         {
-                            if (SildeIndex >= iPageStart && SildeIndex <= iPageEnd)
+                            if (SlideIndex >= iPageStart && SlideIndex <= iPageEnd)
                             {
-                                DictSlides.Add(SildeIndex, filePath);
+                                DictSlides.Add(SlideIndex, filePath);
                             }
                         }
                     }
@@ -355,11 +355,11 @@ namespace syrilioPDF
                         Bitmap BitmapInput = null;
                         // The defaults of 1 keep the Fit division away from zero.
                         int InputWidth = 1, InputHeight = 1;
-                        if (DictSilde.ContainsKey(Slide))
+                        if (DictSlideSizes.ContainsKey(Slide))
                         {
                             try
                             {
-                                string[] size = DictSilde[Slide].Split("x".ToCharArray());
+                                string[] size = DictSlideSizes[Slide].Split("x".ToCharArray());
                                 InputWidth = int.Parse(size[0]);
                                 InputHeight = int.Parse(size[1]);
                             }

@@ -169,16 +169,15 @@ namespace syrilioVideo
                 strOrder = "0";
                 iParentProcId = 0;
             }
-            TimeSpan t1, t2, t3;
-            DateTime min = Convert.ToDateTime(strStartTime);
-            t1 = new TimeSpan(min.Ticks);
-            t2 = new TimeSpan(Convert.ToDateTime(strEndTime).Ticks);
+            TimeSpan startSpan, endSpan, showSpan;
+            startSpan = new TimeSpan(Convert.ToDateTime(strStartTime).Ticks);
+            endSpan = new TimeSpan(Convert.ToDateTime(strEndTime).Ticks);
             // Duration makes the span positive even if the end time is earlier than the start
             // time.
-            t3 = (t2 - t1).Duration();
+            showSpan = (endSpan - startSpan).Duration();
             // Converts the start/end window into 500 ms ticks, e.g. "00:00:00" to "00:00:10" gives
             // 10000 / 500 = 20.
-            TotalCloseCounts = Convert.ToInt32(t3.TotalMilliseconds) / 500;
+            TotalCloseCounts = Convert.ToInt32(showSpan.TotalMilliseconds) / 500;
             // Play length is in seconds and is counted in 500 ms ticks, so 30 seconds gives 60
             // ticks.
             TotalPlayCounts = int.Parse(strPlayLength) * 2;
@@ -393,15 +392,15 @@ namespace syrilioVideo
         private void AutoClose_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             DateTime dtEnd = System.DateTime.Now;
-            TimeSpan tNow = dtEnd - dtStart;
+            TimeSpan elapsed = dtEnd - dtStart;
             // Measures real elapsed time in 500 ms ticks and counts at least one, so a slow UI
             // thread still advances the count.
-            int iNow = Convert.ToInt32(tNow.TotalMilliseconds) / 500;
-            if (iNow < 1)
+            int ticks = Convert.ToInt32(elapsed.TotalMilliseconds) / 500;
+            if (ticks < 1)
             {
-                iNow = 1;            
+                ticks = 1;            
             }
-            PlayCount = PlayCount + iNow;
+            PlayCount = PlayCount + ticks;
             dtStart = dtEnd;
             // Play length is reached once PlayCount reaches TotalPlayCounts, e.g. 60 ticks for 30
             // seconds.
