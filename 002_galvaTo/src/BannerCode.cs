@@ -190,8 +190,7 @@ public class BannerCode : Form
 
 	private void UpOpacity_DoWork(object sender, DoWorkEventArgs e)
 	{
-		UpdateOpacity method = FormOpacity;
-		BeginInvoke(method, 1f);
+		BeginInvoke(new UpdateOpacity(FormOpacity), 1f);
 	}
 
 	private void AutoClose_DoWork(object sender, DoWorkEventArgs e)

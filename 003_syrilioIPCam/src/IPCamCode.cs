@@ -229,10 +229,9 @@ namespace syrilioIPCam
         }
         private void UpOpacity_DoWork(object sender, DoWorkEventArgs e)
         {
-            UpdateOpacity updateOpacity = FormOpacity;
             // DoWork runs off the UI thread, so the opacity change is marshalled back with
             // BeginInvoke.
-            this.BeginInvoke(updateOpacity, 1f);
+            this.BeginInvoke(new UpdateOpacity(FormOpacity), 1f);
         }
         private void AutoClose_DoWork(object sender, DoWorkEventArgs e)
         {

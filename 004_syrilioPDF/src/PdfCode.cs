@@ -454,8 +454,7 @@ namespace syrilioPDF
                             {
                                 try
                                 {
-                                    Bitmap btTemp = new Bitmap(DictSlides[Slide]);
-                                    BitmapInput = btTemp;
+                                    BitmapInput = new Bitmap(DictSlides[Slide]);
                                 }
                                 catch
                                 {
@@ -597,9 +596,8 @@ namespace syrilioPDF
         #region ?w?q???ΰʧ@ -> AppOpacity
         private void UpOpacity_DoWork(object sender, DoWorkEventArgs e)
         {
-            UpdateOpacity fOpacity = new UpdateOpacity(FormOpacity);
             // Opacity must be set on the UI thread, so the change is posted back with BeginInvoke.
-            this.BeginInvoke(fOpacity, new object[] { 1.0F });
+            this.BeginInvoke(new UpdateOpacity(FormOpacity), new object[] { 1.0F });
         }
         #endregion
 

@@ -206,7 +206,7 @@ namespace syrilioVideo
                     return;
                 }
             }
-            dtStart = System.DateTime.Now;
+            dtStart = DateTime.Now;
             AutoClose.RunWorkerAsync();  
         }
         public void Startup()
@@ -367,16 +367,14 @@ namespace syrilioVideo
                     panel1.Visible = true;
                 }
                 // The order argument is passed through unchanged with this window's handle.
-                x86v4DLL.xGlobal.SetTwoWindowsOrder(this.Handle.ToInt32(), int.Parse(strOrder));
+                xGlobal.SetTwoWindowsOrder(this.Handle.ToInt32(), int.Parse(strOrder));
             }
         }
         private void UpOpacity_DoWork(object sender, DoWorkEventArgs e)
         {
-            UpdateOpacity updateOpacity = new UpdateOpacity(FormOpacity);
-            object[] args = new object[] { 1.0f };
             // The opacity change runs on the UI thread through BeginInvoke because DoWork runs on
             // a pool thread.
-            BeginInvoke(updateOpacity, args);      
+            BeginInvoke(new UpdateOpacity(FormOpacity), new object[] { 1.0f });      
         }
         int TotalPlayCounts;
         int PlayCount;
@@ -391,7 +389,7 @@ namespace syrilioVideo
         }
         private void AutoClose_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            DateTime dtEnd = System.DateTime.Now;
+            DateTime dtEnd = DateTime.Now;
             TimeSpan elapsed = dtEnd - dtStart;
             // Measures real elapsed time in 500 ms ticks and counts at least one, so a slow UI
             // thread still advances the count.
