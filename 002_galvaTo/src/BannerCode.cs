@@ -178,8 +178,8 @@ public class BannerCode : Form
 		AutoClose.RunWorkerAsync();
 		Screen screen = Screen.AllScreens[int.Parse(strDisplayIndex)];
 		StartPosition = FormStartPosition.Manual;
-		base.Location = new Point(screen.Bounds.Location.X + int.Parse(strZoneX), screen.Bounds.Location.Y + int.Parse(strZoneY));
-		base.ClientSize = new Size(int.Parse(strZoneW), int.Parse(strZoneH));
+		Location = new Point(screen.Bounds.Location.X + int.Parse(strZoneX), screen.Bounds.Location.Y + int.Parse(strZoneY));
+		ClientSize = new Size(int.Parse(strZoneW), int.Parse(strZoneH));
 		UpOpacity.RunWorkerAsync();
 	}
 
@@ -1605,7 +1605,7 @@ public class BannerCode : Form
 		this.AutoClose = new System.ComponentModel.BackgroundWorker();
 		this.webBrowser1 = new System.Windows.Forms.WebBrowser();
 		this.ReloadRSS = new System.ComponentModel.BackgroundWorker();
-		base.SuspendLayout();
+		this.SuspendLayout();
 		this.UpOpacity.DoWork += new System.ComponentModel.DoWorkEventHandler(UpOpacity_DoWork);
 		this.AutoClose.DoWork += new System.ComponentModel.DoWorkEventHandler(AutoClose_DoWork);
 		this.AutoClose.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(AutoClose_RunWorkerCompleted);
@@ -1620,19 +1620,19 @@ public class BannerCode : Form
 		this.webBrowser1.TabIndex = 0;
 		this.ReloadRSS.DoWork += new System.ComponentModel.DoWorkEventHandler(ReloadRSS_DoWork);
 		this.ReloadRSS.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(ReloadRSS_RunWorkerCompleted);
-		base.AutoScaleDimensions = new System.Drawing.SizeF(6f, 12f);
-		base.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+		this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 12f);
+		this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 		this.BackColor = System.Drawing.Color.Black;
-		base.ClientSize = new System.Drawing.Size(192, 66);
-		base.Controls.Add(this.webBrowser1);
-		base.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
-		base.Name = "BannerCode";
+		this.ClientSize = new System.Drawing.Size(192, 66);
+		this.Controls.Add(this.webBrowser1);
+		this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+		this.Name = "BannerCode";
 		this.Opacity = 0.0;
-		base.ShowIcon = false;
-		base.ShowInTaskbar = false;
-		base.TopMost = true;
+		this.ShowIcon = false;
+		this.ShowInTaskbar = false;
+		this.TopMost = true;
 		this.TransparencyKey = System.Drawing.Color.Linen;
-		base.Load += new System.EventHandler(BannerCode_Load);
-		base.ResumeLayout(false);
+		this.Load += new System.EventHandler(BannerCode_Load);
+		this.ResumeLayout(false);
 	}
 }
